@@ -170,5 +170,7 @@ namespace Cysaren.Enumerators
       void Reset();
 
       void ResetToValue(int pResetValue);
+
+      void SetCdromClusters(int pValue);
    }
 }

@@ -353,7 +353,7 @@ namespace Cysaren.Enumerators {
         /// Mailbox access is tried first with the service credentials, then through impersonation
         /// of the mailbox address. Returns null when impersonation is denied.
         /// </summary>
-        public IHierarchicalEnumerator GetChildHierachicalEnumerator() {
+        public IHierarchicalEnumerator GetChildHierarchicalEnumerator() {
             if(!m_FinishedMailboxes) {
                 Independentsoft.Exchange.Mailbox _Inbox = new Independentsoft.Exchange.Mailbox(m_Addresses[m_AddressIndex]);
                 Independentsoft.Exchange.StandardFolderId _InboxRootFolder = new Independentsoft.Exchange.StandardFolderId(Independentsoft.Exchange.StandardFolder.MsgFolderRoot, _Inbox);

@@ -300,7 +300,7 @@ namespace Cysaren.Enumerators
 		/// Children exist only while folders are being listed. A folder whose contents are denied
 		/// yields no child rather than an error.
 		/// </summary>
-		public IHierarchicalEnumerator GetChildHierachicalEnumerator() {
+		public IHierarchicalEnumerator GetChildHierarchicalEnumerator() {
 			if (m_FinishedFolders) {
 				return null;
 			}

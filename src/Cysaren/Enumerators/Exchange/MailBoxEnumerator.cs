@@ -15,7 +15,6 @@ using Cysaren.Enumerators;
 using Convert = System.Convert;
 using Enum = System.Enum;
 using Attributes = System.IO.FileAttributes;
-using Level = ExchangeEnumeratorProgram.Level;
 using HierarchicalEnumeratorFlags = ExchangeEnumeratorProgram.HierarchicalEnumeratorFlags;
 using ObjectClass = ExchangeEnumeratorProgram.ObjectClass;
 using TElementType = ExchangeEnumeratorProgram.TElementType;
