@@ -21,7 +21,7 @@ using TElementType = ExchangeEnumeratorProgram.TElementType;
 
 namespace Cysaren.Enumerators.Exchange
 {
-    public class MailBoxEnumerator : IHierarchicalEnumerator
+    public class MailBoxEnumerator : IHierarchicalEnumerator, ExchangeEnumeratorProgram.IHasElementType
     {
         private string m_Address;
         private bool m_FinishedFolders;
