@@ -227,9 +227,6 @@ namespace Cysaren.Enumerators {
             // Impersonation may still be set from the last mailbox child. It is cleared so that
             // archive and public folder access uses the service's own credentials.
             m_Service.ExchangeImpersonation = null;
-            // The folder index advances on every call made after the mailbox phase, including
-            // calls that return an archive.
-            m_FolderIndex++;
 
             // Always try archive, it may be projected to something we cant access
             if(m_MailboxesArchive != null && m_ArchiveIndex + 1 < m_MailboxesArchive.Count) {
@@ -239,6 +236,8 @@ namespace Cysaren.Enumerators {
             
             // Finished archive, now try Public Folders
             m_FinishedArchiveRoot = true;
+            // The folder index advances only in the public folder phase.
+            m_FolderIndex++;
             if(m_PublicFolderResult != null) { 
                 // The cursor returns true while the index still points inside the current page of
                 // public folders.
@@ -284,8 +283,8 @@ namespace Cysaren.Enumerators {
             pSizeData.SetAllocated(size);
 
             pSizeData.SetFiles(0);                                                          // 0 files
-            // Folders are counted as mailboxes plus the public folders in the current page.
-            pSizeData.SetFolders(m_Addresses.Count + m_PublicFolderResult.Folders.Count);
+            // Folders are counted as mailboxes plus the public folders in the current page, if any.
+            pSizeData.SetFolders(m_Addresses.Count + (m_PublicFolderResult == null ? 0 : m_PublicFolderResult.Folders.Count));
             // CD-ROM clusters are rounded up. For example, a size of 2049 with a cluster size of
             // 2048 gives 2 clusters.
             int cdSize = (int)this.GetSize() / Constants.cCdRomClusterSize;
@@ -309,6 +308,8 @@ namespace Cysaren.Enumerators {
             m_FolderView = new Independentsoft.Exchange.IndexedPageView(Exchange.Constants.cNumberOfElementsToQuery);
             m_AddressIndex = -1;
             m_FolderIndex = -1;
+            m_FinishedArchiveRoot = false;
+            m_ArchiveIndex = -1;
         }
 
         /// <summary>
@@ -490,8 +491,11 @@ namespace Cysaren.Enumerators {
         }
 
         public bool IsReadOnly() {
-            // Read-only means the folder can be read but neither modified nor deleted. This always
-            // reads the public folder at the current index, whatever the phase.
+            // Read-only means the folder can be read but neither modified nor deleted. Only public
+            // folders have rights; mailboxes and archives are not read-only.
+            if(!m_FinishedArchiveRoot) {
+                return false;
+            }
             Independentsoft.Exchange.Folder _Folder = m_PublicFolderResult.Folders[m_FolderIndex];
             return (!_Folder.EffectiveRights.Delete && !_Folder.EffectiveRights.Modify && _Folder.EffectiveRights.Read);
         }

@@ -133,9 +133,9 @@ namespace Cysaren.Enumerators.Exchange
                         // eeach found user defined one as child object class
                         if (this.m_UserDefinedMailAddresses.Contains(objectClassMailbox.Mail))
                         {
-                            // A child is added once per matching mailbox below it, so a unit
-                            // holding two wanted addresses appears twice in the list.
+                            // One matching mailbox below it is enough: the child is added once.
                             this.m_ObjectClasses.Add(objectClass);
+                            break;
                         }
                     }
                 }
