@@ -1,6 +1,7 @@
 namespace ExchangeEnumerator.Tests
 {
     using System.Collections.Generic;
+    using System.IO;
 
     using Cysaren.Enumerators.Exchange;
     using ExchangeEnumeratorProgram;
@@ -47,6 +48,7 @@ namespace ExchangeEnumerator.Tests
                     {
                         Assert.Equal("Alice Smith", enumerator.GetAutor());
                         Assert.Equal("Exchange:mail\\alice@contoso.com\\report", enumerator.GetFullPath());
+                        Assert.Equal(File.GetLastWriteTimeUtc(store.Root + "/alice@contoso.com/report.eml").ToFileTimeUtc(), enumerator.LastChangeDate());
                     }
                 }
 

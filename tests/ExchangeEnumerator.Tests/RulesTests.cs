@@ -73,13 +73,13 @@ namespace ExchangeEnumerator.Tests
             var objectClass = new ObjectClass(pDistinguishedName, "name") { ObjectCategory = pCategory };
 
             Assert.Equal(pExpected, objectClass.ElementType);
-            Assert.Equal(pDistinguishedName.Split(',')[0], objectClass.DistinguishedNameFirstPart);
         }
 
         [Fact]
-        public void DistinguishedNameOfADomainIsShownDotted()
+        public void DomainIsShownDottedAndFirstPartIsTheObjectsOwn()
         {
             Assert.Equal("corp.example.com", ObjectClass.DistinguishedNameToDomain("DC=corp,DC=example,DC=com"));
+            Assert.Equal("OU=Sales", new ObjectClass("OU=Sales,DC=corp,DC=example", "Sales").DistinguishedNameFirstPart);
         }
     }
 }
