@@ -85,7 +85,7 @@ namespace Independentsoft.Exchange
         public FindItemResponse FindItem(FolderId pParentFolderId, IList<PropertyPath> pPropertyPaths, IndexedPageView pView)
         {
             var response = new FindItemResponse();
-            response.Items = Page(this.ToDirectory(pParentFolderId).GetFiles(), pView, response).Select(file => this.ToItem(file, new Item())).ToList();
+            response.Items = Page(this.ToDirectory(pParentFolderId).GetFiles(), pView, response).Select(file => this.ToItem(file, LoadMime(file), new Item())).ToList();
             return response;
         }
 
@@ -112,11 +112,11 @@ namespace Independentsoft.Exchange
                 throw new ServiceRequestException("ErrorItemNotFound", "The item " + pItemId.Id + " does not exist.");
             }
 
-            var message = (Message)this.ToItem(file, new Message());
+            var mime = LoadMime(file);
+            var message = (Message)this.ToItem(file, mime, new Message());
             message.Attachments = new List<AttachmentInfo>();
-            if (IsMime(file))
+            if (mime != null)
             {
-                var mime = MimeMessage.Load(file.FullName);
                 var from = mime.From.Mailboxes.FirstOrDefault();
                 if (from != null)
                 {
@@ -148,9 +148,12 @@ namespace Independentsoft.Exchange
             return pEntries.Skip(offset).Take(count);
         }
 
-        private static bool IsMime(FileInfo pFile)
+        /// <summary>
+        /// The parsed mail of an .eml file; null for any other file
+        /// </summary>
+        private static MimeMessage LoadMime(FileInfo pFile)
         {
-            return string.Equals(pFile.Extension, ".eml", StringComparison.OrdinalIgnoreCase);
+            return string.Equals(pFile.Extension, ".eml", StringComparison.OrdinalIgnoreCase) ? MimeMessage.Load(pFile.FullName) : null;
         }
 
         private static long DecodedSize(MimeEntity pAttachment)
@@ -259,7 +262,7 @@ namespace Independentsoft.Exchange
             };
         }
 
-        private Item ToItem(FileInfo pFile, Item pItem)
+        private Item ToItem(FileInfo pFile, MimeMessage pMime, Item pItem)
         {
             string itemClass;
             pItem.ItemId = new ItemId(this.GetId(pFile));
@@ -267,7 +270,7 @@ namespace Independentsoft.Exchange
             pItem.ItemClass = ItemClasses.TryGetValue(pFile.Extension, out itemClass) ? itemClass : "IPM.Document";
             pItem.Size = pFile.Length;
             pItem.IsHidden = pFile.Attributes.HasFlag(FileAttributes.Hidden);
-            pItem.HasAttachments = IsMime(pFile) && MimeMessage.Load(pFile.FullName).Attachments.Any();
+            pItem.HasAttachments = pMime != null && pMime.Attachments.Any();
             pItem.LastModifiedTime = pFile.LastWriteTime;
             pItem.CreatedTime = pFile.CreationTime;
             pItem.EffectiveRights = ToRights(pFile);
