@@ -7,7 +7,7 @@ namespace ExchangeEnumerator.Tests
     using Xunit;
 
     /// <summary>
-    /// Flat walk of mailboxes, archives and public folders (owners of mailboxes need the directory)
+    /// Flat walk of mailboxes, archives and public folders
     /// </summary>
     public class ExchangeEnumeratorTests
     {
@@ -78,6 +78,27 @@ namespace ExchangeEnumerator.Tests
                 Assert.Equal(new[] { "IPM.StickyNote (Public Folders/pf1/note.txt)" }, MailStore.Names(child));
                 Assert.Equal("Exchange:" + store.Url + "\\pf1", child.GetEnumeratedPath());
                 Assert.Equal(store.Url, child.GetOwner());
+            }
+        }
+
+        [Fact]
+        public void OwnerOfAMailboxAndOfAnArchiveIsItsAccount()
+        {
+            TestDirectory.Use();
+            using (var store = new MailStore())
+            {
+                store.Add("alice@contoso.com");
+                store.Add("bob@contoso.com");
+                store.Add("Archives/bob@contoso.com");
+                var enumerator = new ExchangeEnumerator("alice@contoso.com", "secret", store.Url, true, new List<string> { "bob@contoso.com", "alice@contoso.com" });
+
+                var owners = new List<string>();
+                while (enumerator.Next())
+                {
+                    owners.Add(enumerator.GetObjectName() + ":" + enumerator.GetOwner());
+                }
+
+                Assert.Equal(new[] { "alice@contoso.com:alice", "bob@contoso.com:bob", "bob@contoso.com (Archive):bob" }, owners);
             }
         }
 

@@ -88,6 +88,18 @@ namespace ExchangeEnumerator.Tests
     }
 
     /// <summary>
+    /// The directory of the Active Directory stand-in for all tests. AdLib and ADLib keep their
+    /// domain lists for the process, so every test that reaches the directory sets it first.
+    /// </summary>
+    internal static class TestDirectory
+    {
+        public static void Use()
+        {
+            Environment.SetEnvironmentVariable("DIRECTORY_LDIF", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "directory.ldif"));
+        }
+    }
+
+    /// <summary>
     /// The host's side of the size accounting
     /// </summary>
     internal sealed class SizeData : ISizeData
