@@ -52,18 +52,18 @@ namespace System.DirectoryServices.ActiveDirectory
         /// </summary>
         public static Domain GetComputerDomain()
         {
-            var domains = LdifDirectory.Domains(LdifDirectory.Read());
-            if (domains.Count == 0)
+            var names = Names(LdifDirectory.Read());
+            if (names.Count == 0)
             {
                 throw new ActiveDirectoryObjectNotFoundException("The computer has joined no domain.");
             }
 
-            return new Domain(LdifDirectory.DomainName(domains[0].DistinguishedName));
+            return new Domain(names[0]);
         }
 
         public static Domain GetDomain(DirectoryContext pContext)
         {
-            return new Domain(Names().FirstOrDefault(name => name.Equals(pContext.Name, StringComparison.OrdinalIgnoreCase)) ?? throw new ActiveDirectoryObjectNotFoundException("The domain " + pContext.Name + " does not exist."));
+            return new Domain(Names(LdifDirectory.Read()).FirstOrDefault(name => name.Equals(pContext.Name, StringComparison.OrdinalIgnoreCase)) ?? throw new ActiveDirectoryObjectNotFoundException("The domain " + pContext.Name + " does not exist."));
         }
 
         public override string ToString()
@@ -72,11 +72,11 @@ namespace System.DirectoryServices.ActiveDirectory
         }
 
         /// <summary>
-        /// Dotted names of all domains in the directory
+        /// Dotted names of the directory's domains: its entries of object class domainDNS, in file order
         /// </summary>
-        internal static List<string> Names()
+        internal static List<string> Names(List<LdifEntry> pEntries)
         {
-            return LdifDirectory.Domains(LdifDirectory.Read()).Select(domain => LdifDirectory.DomainName(domain.DistinguishedName)).ToList();
+            return pEntries.Where(entry => LdifDirectory.IsOfClass(entry, "domainDNS")).Select(domain => LdifDirectory.DomainName(domain.DistinguishedName)).ToList();
         }
     }
 
@@ -94,7 +94,7 @@ namespace System.DirectoryServices.ActiveDirectory
         /// </summary>
         public ReadOnlyCollection<Domain> Domains
         {
-            get { return Domain.Names().Where(this.Holds).Select(name => new Domain(name)).ToList().AsReadOnly(); }
+            get { return Domain.Names(LdifDirectory.Read()).Where(this.Holds).Select(name => new Domain(name)).ToList().AsReadOnly(); }
         }
 
         public static Forest GetForest(DirectoryContext pContext)
@@ -107,8 +107,9 @@ namespace System.DirectoryServices.ActiveDirectory
         /// </summary>
         public TrustRelationshipInformationCollection GetAllTrustRelationships()
         {
-            var roots = Domain.Names().Where(this.Holds).Select(LdifDirectory.DomainRoot).ToList();
-            return new TrustRelationshipInformationCollection(LdifDirectory.Read()
+            var entries = LdifDirectory.Read();
+            var roots = Domain.Names(entries).Where(this.Holds).Select(LdifDirectory.DomainRoot).ToList();
+            return new TrustRelationshipInformationCollection(entries
                 .Where(entry => LdifDirectory.IsOfClass(entry, "trustedDomain") && roots.Any(root => LdifDirectory.IsBelow(entry.DistinguishedName, root)))
                 .Select(entry => new TrustRelationshipInformation(entry.Texts("trustPartner").First())).ToList());
         }
@@ -118,7 +119,7 @@ namespace System.DirectoryServices.ActiveDirectory
         /// </summary>
         internal static Forest Of(string pDomainName)
         {
-            var names = Domain.Names();
+            var names = Domain.Names(LdifDirectory.Read());
             if (!names.Contains(pDomainName, StringComparer.OrdinalIgnoreCase))
             {
                 throw new ActiveDirectoryObjectNotFoundException("The forest " + pDomainName + " does not exist.");

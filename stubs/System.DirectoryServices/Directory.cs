@@ -191,14 +191,6 @@ namespace System.DirectoryServices
             return "DC=" + pDomainName.Replace(".", ",DC=");
         }
 
-        /// <summary>
-        /// Entries of object class domainDNS, in file order
-        /// </summary>
-        public static List<LdifEntry> Domains(List<LdifEntry> pEntries)
-        {
-            return pEntries.Where(entry => IsOfClass(entry, "domainDNS")).ToList();
-        }
-
         public static bool IsOfClass(LdifEntry pEntry, string pObjectClass)
         {
             return pEntry.Texts("objectClass").Contains(pObjectClass, StringComparer.OrdinalIgnoreCase);
