@@ -103,6 +103,27 @@ namespace ExchangeEnumerator.Tests
         }
 
         [Fact]
+        public void MailboxOutOfReachGivesNoChildAndDropsTheImpersonation()
+        {
+            TestDirectory.Use();
+            using (var store = new MailStore())
+            {
+                foreach (var address in new[] { "alice@contoso.com", "sales(eu)@contoso.com", "bob@contoso.com", "nina@northwind.com" })
+                {
+                    store.Add(address);
+                }
+
+                var service = store.Service();
+                var enumerator = new ExchangeEnumerator(service);
+                Assert.True(enumerator.Next());
+                service.Url = "https://mail.contoso.com/EWS/Exchange.asmx";
+
+                Assert.Null(enumerator.GetChildHierarchicalEnumerator());
+                Assert.Null(service.ExchangeImpersonation);
+            }
+        }
+
+        [Fact]
         public void SizeWithoutPublicFoldersCountsTheMailboxes()
         {
             using (var store = Organisation(false))

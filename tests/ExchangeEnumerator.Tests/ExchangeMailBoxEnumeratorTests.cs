@@ -50,6 +50,14 @@ namespace ExchangeEnumerator.Tests
                         Assert.Equal("Exchange:mail\\alice@contoso.com\\report", enumerator.GetFullPath());
                         Assert.Equal(File.GetLastWriteTimeUtc(store.Root + "/alice@contoso.com/report.eml").ToFileTimeUtc(), enumerator.LastChangeDate());
                     }
+
+                    if (enumerator.GetObjectName() == "notes")
+                    {
+                        var size = new SizeData();
+                        enumerator.CalculateObjectSize(size, 4096);
+                        Assert.Equal(new long[] { 1, 4096, 4095 }, new[] { size.Size, size.Allocated, size.Wasted });
+                        Assert.Equal(string.Empty, enumerator.GetAutor());
+                    }
                 }
 
                 Assert.Equal(
@@ -90,6 +98,31 @@ namespace ExchangeEnumerator.Tests
                 Assert.True(enumerator.Next());
 
                 Assert.Equal(count, MailStore.Names(enumerator.GetChildHierarchicalEnumerator()).Count);
+            }
+        }
+
+        [Fact]
+        public void ItemsFollowWhenTheNextPageOfFoldersComesBackEmpty()
+        {
+            using (var store = new MailStore())
+            {
+                int count = PagingHelper.NumberOfFolders + 1;
+                for (int i = 0; i < count; i++)
+                {
+                    store.Add("alice@contoso.com/f" + i.ToString("D4"));
+                }
+
+                store.Add("alice@contoso.com/note.eml", MailStore.Mail);
+                var enumerator = Open(store, HierarchicalEnumeratorFlags.heoNone, StandardFolder.MailboxRoot);
+                foreach (var folder in Directory.GetDirectories(Path.Combine(store.Root, "alice@contoso.com")))
+                {
+                    Directory.Delete(folder);
+                }
+
+                var names = MailStore.Names(enumerator);
+
+                Assert.Equal(count, names.Count);
+                Assert.Equal("note", names[count - 1]);
             }
         }
 

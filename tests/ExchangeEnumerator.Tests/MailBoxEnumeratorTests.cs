@@ -50,6 +50,30 @@ namespace ExchangeEnumerator.Tests
         }
 
         [Fact]
+        public void ItemsFollowWhenTheNextPageOfSubfoldersComesBackEmpty()
+        {
+            using (var store = new MailStore())
+            {
+                for (int i = 0; i <= Constants.cNumberOfElementsToQuery; i++)
+                {
+                    store.Add("alice@contoso.com/f" + i.ToString("D3"));
+                }
+
+                store.Add("alice@contoso.com/a.eml", MailStore.Mail);
+                var enumerator = Open(store);
+                foreach (var folder in Directory.GetDirectories(Path.Combine(store.Root, "alice@contoso.com")))
+                {
+                    Directory.Delete(folder);
+                }
+
+                var names = MailStore.Names(enumerator);
+
+                Assert.Equal(Constants.cNumberOfElementsToQuery + 1, names.Count);
+                Assert.Equal("IPM.Note (alice@contoso.com/a.eml)", names.Last());
+            }
+        }
+
+        [Fact]
         public void ChildOfAFolderListsItsItemsUnderTheFolderPath()
         {
             using (var store = new MailStore())
@@ -79,7 +103,7 @@ namespace ExchangeEnumerator.Tests
 
                 enumerator.CalculateObjectSize(size, 4096);
 
-                Assert.Equal(new long[] { 5000, 9096, 4096 }, new[] { size.Size, size.Allocated, size.Wasted });
+                Assert.Equal(new long[] { 5000, 8192, 3192 }, new[] { size.Size, size.Allocated, size.Wasted });
                 Assert.Equal(new[] { 1, 0, 3, 1 }, new[] { size.Files, size.Folders, size.CdromClusters, size.HardLinks });
                 Assert.Equal(CompressionState.ComprNo, size.Compression);
             }

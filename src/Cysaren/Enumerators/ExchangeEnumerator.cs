@@ -18,6 +18,7 @@ namespace Cysaren.Enumerators {
         private bool m_FinishedArchiveRoot = false;
         private Independentsoft.Exchange.Service m_Service;
         private Independentsoft.Exchange.FindFolderResponse m_PublicFolderResult;
+        private Independentsoft.Exchange.FindFolderResponse m_PublicFolderFirstPage;
         /// <summary>
         /// The indexes start at -1 so the first Next() moves to element 0.
         /// </summary>
@@ -68,7 +69,7 @@ namespace Cysaren.Enumerators {
         public ExchangeEnumerator(string pIdentifier, bool pIdentifierIsUrl = false, List<string> pMailAddresses = null) {
             System.Net.ICredentials _NetworkCredential = System.Net.CredentialCache.DefaultCredentials;
             // This sets a process-wide flag, so GetAuthenticatedUserName reports the Windows user
-            // for every instance afterwards.
+            // for every instance afterwards that has no user name of its own.
             Global.UseDefaultCredentials = true;
 
             string _ExchangeUrl;
@@ -91,6 +92,8 @@ namespace Cysaren.Enumerators {
         /// </summary>
         public ExchangeEnumerator(Independentsoft.Exchange.Service pService) {
             m_Service = pService;
+            // No address list is given, so init() enumerates all mailboxes through the directory.
+            m_Addresses = null;
             this.init();
         }
 
@@ -182,6 +185,7 @@ namespace Cysaren.Enumerators {
                 // Only the first page of public folders is fetched here. Next() requests later
                 // pages.
                 m_PublicFolderResult = m_Service.FindFolder(m_Service.GetFolder(Independentsoft.Exchange.StandardFolder.PublicFoldersRoot).FolderId, Independentsoft.Exchange.FolderPropertyPath.AllPropertyPaths);
+                m_PublicFolderFirstPage = m_PublicFolderResult;
                 if(m_PublicFolderResult != null) {
                     Helper.Log("Public folders exist");
                 }
@@ -249,6 +253,9 @@ namespace Cysaren.Enumerators {
                         m_FolderView = new Independentsoft.Exchange.IndexedPageView(m_PublicFolderResult.IndexedPagingOffset, Independentsoft.Exchange.IndexBasePoint.Beginning, Exchange.Constants.cNumberOfElementsToQuery);// set index
                         try {
                             m_PublicFolderResult = this.m_Service.FindFolder(this.m_Service.GetFolder(Independentsoft.Exchange.StandardFolder.PublicFoldersRoot).FolderId, m_FolderView);
+                            // This call itself moves onto the first entry of the new page.
+                            m_FolderIndex = 0;
+                            return m_FolderIndex < m_PublicFolderResult.Folders.Count;
                         } catch(Microsoft.Exchange.WebServices.Data.ServiceResponseException e) {
                             // Error codes 197 and 230 end the public folder phase instead of
                             // propagating.
@@ -310,6 +317,7 @@ namespace Cysaren.Enumerators {
             m_FolderIndex = -1;
             m_FinishedArchiveRoot = false;
             m_ArchiveIndex = -1;
+            m_PublicFolderResult = m_PublicFolderFirstPage;
         }
 
         /// <summary>
@@ -389,6 +397,8 @@ namespace Cysaren.Enumerators {
                     }
                 } catch(System.Net.WebException e) {
                     Helper.Log("Stauts: " + e.Status + ", Message: " + e.Message);
+                    m_Service.ExchangeImpersonation = null;
+                    return null;
                 }
             }
 
@@ -521,9 +531,9 @@ namespace Cysaren.Enumerators {
         }
 
         public string GetAuthenticatedUserName() {
-            // This reads the process-wide flag set by the default-credentials constructor, not a
-            // per-instance setting.
-            if(Global.UseDefaultCredentials) {
+            // The process-wide flag is set by the default-credentials constructor; an instance
+            // with its own user name reports that one.
+            if(Global.UseDefaultCredentials && m_Username == null) {
                 return Environment.UserName;
             } else {
                 return m_Username;

@@ -158,9 +158,11 @@ namespace Cysaren.Enumerators
 							m_FolderResult = null;
 						}
 						// The index is set to 0, not -1, because this call itself moves onto the
-						// first entry of the new page. An empty or failed page returns false.
+						// first entry of the new page. An empty or failed page goes on to the items.
 						m_FolderIndex = 0;
-						return (m_FolderResult != null) && (m_FolderIndex < m_FolderResult.Folders.Count);
+						if ((m_FolderResult != null) && (m_FolderIndex < m_FolderResult.Folders.Count)) {
+							return true;
+						}
 					}
 				}
 			}
@@ -230,8 +232,8 @@ namespace Cysaren.Enumerators
 		#region ISizeData
 
 		/// <summary>
-		/// Allocation adds a whole cluster whenever the size is not an exact multiple of it. For
-		/// example, a size of 5000 with 4096-byte clusters gives 9096 allocated and 4096 wasted.
+		/// Allocation rounds the size up to whole clusters. For example, a size of 5000 with
+		/// 4096-byte clusters gives 8192 allocated and 3192 wasted.
 		/// The folder count is the number of subfolders in the current page only.
 		/// </summary>
 		public void CalculateObjectSize(ISizeData pSizeData, int pClusterSize) {
@@ -240,7 +242,7 @@ namespace Cysaren.Enumerators
 			
 			pSizeData.SetSize(lAllocated);
 			if (GetSize() % pClusterSize != 0) {
-				lAllocated += pClusterSize;
+				lAllocated += pClusterSize - GetSize() % pClusterSize;
 			}
 			
 			pSizeData.SetAllocated(lAllocated);

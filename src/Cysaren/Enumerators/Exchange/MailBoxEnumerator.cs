@@ -100,8 +100,8 @@ namespace Cysaren.Enumerators.Exchange
                     try
                     {
                         m_FolderResult = m_Service.FindFolder(m_ParentFolderId, Constants.FolderPropertyPaths);
-                        // The return exits the constructor but still runs the finally block that
-                        // resets impersonation.
+                        // The return exits the constructor; the finally block resets impersonation
+                        // only when this request failed, so the child enumerators keep it.
                         return;
                     }
                     catch (I.ServiceRequestException e)
@@ -128,8 +128,11 @@ namespace Cysaren.Enumerators.Exchange
                     }
                     finally
                     {
-                        Helper.Log("Reset impersonation.");
-                        m_Service.ExchangeImpersonation = null;
+                        if (m_FolderResult == null)
+                        {
+                            Helper.Log("Reset impersonation.");
+                            m_Service.ExchangeImpersonation = null;
+                        }
                     }
                 }
                 return;
@@ -313,10 +316,12 @@ namespace Cysaren.Enumerators.Exchange
                     // itself returns true for that entry; -1 would skip nothing but would need a
                     // second Next call.
                     m_FolderIndex = 0;
-                    // An empty or failed page ends the folder phase for this call only. The next
-                    // call falls through to the items because m_FolderResult is then null or its
-                    // index is out of range.
-                    return m_FolderResult != null ? m_FolderIndex < m_FolderResult.Folders.Count : false;
+                    // An empty or failed page ends the folder phase, and this call goes on to the
+                    // items.
+                    if (m_FolderResult != null && m_FolderIndex < m_FolderResult.Folders.Count)
+                    {
+                        return true;
+                    }
                 }
             }
 
@@ -400,9 +405,8 @@ namespace Cysaren.Enumerators.Exchange
         }
 
         /// <summary>
-        /// Size is the item size, and allocation is rounded up by adding one whole cluster whenever
-        /// the size does not divide evenly. For example, size 5000 with cluster 4096 gives
-        /// allocated 9096 and wasted 4096. Folders report size 0.
+        /// Size is the item size, and allocation is rounded up to whole clusters. For example, size
+        /// 5000 with cluster 4096 gives allocated 8192 and wasted 3192. Folders report size 0.
         /// </summary>
         public void CalculateObjectSize(ISizeData pSizeData, int pClusterSize)
         {
@@ -412,7 +416,7 @@ namespace Cysaren.Enumerators.Exchange
             // A cluster size of zero would throw DivideByZeroException from the modulo.
             if (this.GetSize() % (long)pClusterSize != 0L)
             {
-                num += (long)pClusterSize;
+                num += (long)pClusterSize - this.GetSize() % (long)pClusterSize;
             }
             pSizeData.SetAllocated(num);
             pSizeData.SetFiles(1);
@@ -666,15 +670,16 @@ namespace Cysaren.Enumerators.Exchange
         }
 
         /// <summary>
-        /// Fetches the message on each call to read the sender name. Folders return an empty
-        /// string.
+        /// Fetches the message on each call to read the sender name. Folders and items without a
+        /// sender return an empty string.
         /// </summary>
         [SuppressMessage("Microsoft.Design", "CA1024:UsePropertiesWhereAppropriate", Justification = "The SoS expected a method.")]
         public string GetAutor()
         {
             if (m_FinishedFolders)
             {
-                return m_Service.GetMessage(m_ItemResult.Items[m_ItemIndex].ItemId).Sender.Name;
+                var sender = m_Service.GetMessage(m_ItemResult.Items[m_ItemIndex].ItemId).Sender;
+                return sender == null ? string.Empty : sender.Name;
             }
             return string.Empty;
         }
