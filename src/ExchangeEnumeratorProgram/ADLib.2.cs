@@ -61,6 +61,7 @@ namespace ExchangeEnumeratorProgram {
                 s.SearchRoot = new DirectoryEntry("LDAP://" + pDomain);
                 results = s.FindAll();
             }
+            using(results)
             foreach(SearchResult result in results) {
                 ResultPropertyCollection _Properties = result.Properties;
                 ResultPropertyValueCollection _ProxyAddresses = _Properties["proxyAddresses"];
@@ -116,12 +117,14 @@ namespace ExchangeEnumeratorProgram {
             if(m_Domains != null) {
                 return m_Domains;
             }
-            m_Domains = new Collection<string>();
+            // The list is kept only once the forest queries are done, so if they throw, later calls
+            // try again.
+            Collection<string> _Domains = new Collection<string>();
             Forest _Forest = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, Domain.GetComputerDomain().Name)).Forest;
             TrustRelationshipInformationCollection _TrustRelations = _Forest.GetAllTrustRelationships();
 
             foreach(object _Domain in _Forest.Domains) {
-                m_Domains.Add(_Domain.ToString());
+                _Domains.Add(_Domain.ToString());
                 Helper.Log("Found Domain '" + _Domain + "' in CURRENT forest '" + _Forest.Name + "'");
             }
 
@@ -145,10 +148,11 @@ namespace ExchangeEnumeratorProgram {
                     }
                 }                
                 foreach(object _Domain in _TrustedForest.Domains) {
-                    m_Domains.Add(_Domain.ToString());
+                    _Domains.Add(_Domain.ToString());
                     Helper.Log("Found Domain '" + _Domain + "' in TRUSTED forest '" + _TrustedForest.Name + "'");
                 }
             }
+            m_Domains = _Domains;
             return m_Domains;
         }
 

@@ -42,7 +42,7 @@ namespace ExchangeEnumeratorProgram
             var objectClasses = new List<ObjectClass>();
 
             // directory
-            DirectoryEntry directoryEntry = GetDirectoryEntry(pSearchQuery, pUsername, pPassword);
+            using (DirectoryEntry directoryEntry = GetDirectoryEntry(pSearchQuery, pUsername, pPassword))
 
             // set up DirectorySearcher
             using (DirectorySearcher ds = new DirectorySearcher(cLdapQueryMailboxes))
@@ -86,6 +86,7 @@ namespace ExchangeEnumeratorProgram
                 }
 
                 // iterate all returned entries...
+                using (searchResults)
                 foreach (SearchResult searchResult in searchResults)
                 {
                     // Entries without mail are skipped, so results hold only objects with a
@@ -134,7 +135,6 @@ namespace ExchangeEnumeratorProgram
                 }
             }
 
-            // The searcher is disposed but the DirectoryEntry is not wrapped in a using block.
             return objectClasses;
         }
 
@@ -159,7 +159,7 @@ namespace ExchangeEnumeratorProgram
         public static bool MailboxExistInSubtree(string pSearchQuery, string pUsername = null, string pPassword = null, System.DirectoryServices.SearchScope pSearchScope = System.DirectoryServices.SearchScope.Subtree)
         {
             // directory
-            DirectoryEntry directoryEntry = GetDirectoryEntry(pSearchQuery, pUsername, pPassword);
+            using (DirectoryEntry directoryEntry = GetDirectoryEntry(pSearchQuery, pUsername, pPassword))
 
             // set up DirectorySearcher
             using (DirectorySearcher ds = new DirectorySearcher(cLdapQueryMailboxes))
@@ -173,13 +173,12 @@ namespace ExchangeEnumeratorProgram
                 // sets search scope
                 ds.SearchScope = pSearchScope;
 
-                // Only the first hit matters: the answer is whether any non-system mailbox exists
-                // under the given node.
-                SearchResult result;
+                // The answer is whether any non-system mailbox exists under the given node.
+                SearchResultCollection results;
                 try
                 {
                     // Queries DirectoryEntry for results...
-                    result = ds.FindOne();
+                    results = ds.FindAll();
                 }
                 catch (DirectoryServicesCOMException e)
                 {
@@ -194,15 +193,11 @@ namespace ExchangeEnumeratorProgram
                     throw;
                 }
 
-                // No hit at all means the subtree holds no mailbox.
-                if (result == null)
+                // The first hit that carries an address other than a system one decides; no such
+                // hit means the subtree holds no mailbox.
+                using (results)
+                foreach (SearchResult result in results)
                 {
-                    return false;
-                }
-                else
-                {
-                    // Only the first result is checked: if it carries a system address, false is
-                    // returned even when other mailboxes may exist.
                     if (result.Properties.Contains("mail") && GetPrimaryMailboxAddress(result) != null)
                     {
                         return true;
@@ -310,9 +305,9 @@ namespace ExchangeEnumeratorProgram
                 return m_Domains;
             }
 
-            // The field is set before the forest queries, so if they throw, later calls get the
-            // partial list instead of retrying.
-            m_Domains = new Collection<string>();
+            // The list is kept only once the forest queries are done, so if they throw, later
+            // calls try again.
+            var domains = new Collection<string>();
 
             // get current forest, trust relationship and domains
             var currentForest = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, Domain.GetComputerDomain().Name)).Forest;
@@ -323,7 +318,7 @@ namespace ExchangeEnumeratorProgram
             // check for domains in current schema
             foreach (var currentDomain in currentForest.Domains)
             {
-                m_Domains.Add(currentDomain.ToString());
+                domains.Add(currentDomain.ToString());
                 Helper.Log("Found Domain '" + currentDomain + "' in CURRENT forest '" + currentForest.Name + "'");
             }
 
@@ -362,17 +357,18 @@ namespace ExchangeEnumeratorProgram
                         continue;
                     }
 
-                    // The exception is rethrown with the cache left partly filled.
+                    // The exception is rethrown and nothing is kept.
                     throw;
                 }
 
                 foreach (var domain in forest.Domains)
                 {
-                    m_Domains.Add(domain.ToString());
+                    domains.Add(domain.ToString());
                     Helper.Log("Found Domain '" + domain + "' in TRUSTED forest '" + forest.Name + "'");
                 }
             }
 
+            m_Domains = domains;
             return m_Domains;
         }
 
@@ -495,7 +491,7 @@ namespace ExchangeEnumeratorProgram
             var xObjectClasses = new List<ObjectClass>();
 
             // directory
-            var directoryEntry = GetDirectoryEntry(pDistinguishedName, pUsername, pPassword);
+            using (var directoryEntry = GetDirectoryEntry(pDistinguishedName, pUsername, pPassword))
 
             // set up DirectorySearcher
             using (DirectorySearcher ds = new DirectorySearcher(cLdapQueryMailboxes))
@@ -521,7 +517,9 @@ namespace ExchangeEnumeratorProgram
                 // sets search scope
                 ds.SearchScope = pSearchScope;
 
-                // No page size is set here, unlike in GetMailboxes.
+                // sets page size for paged search, as in GetMailboxes
+                ds.PageSize = 10000;
+
                 SearchResultCollection xAllResults;
                 try
                 {
@@ -541,6 +539,7 @@ namespace ExchangeEnumeratorProgram
                 }
 
                 // iterate all returned entries...
+                using (xAllResults)
                 foreach (SearchResult xResult in xAllResults)
                 {
                     ResultPropertyCollection xProperties = xResult.Properties;

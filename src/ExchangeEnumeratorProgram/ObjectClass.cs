@@ -1,6 +1,7 @@
 namespace ExchangeEnumeratorProgram
 {
     using System;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// Object class of Active Directory
@@ -70,6 +71,8 @@ namespace ExchangeEnumeratorProgram
             set
             {
                 this.m_DistinguishedName = value;
+                this.m_DistinguishedNameFirstPart = null;
+                this.m_ElementType = TElementType.None;
             }
         }
 
@@ -82,13 +85,13 @@ namespace ExchangeEnumeratorProgram
             {
                 if (this.m_DistinguishedNameFirstPart == null)
                 {
-                    // The first part is computed once and cached; a null distinguished name throws
-                    // here.
-                    string[] parts = this.m_DistinguishedName.Split(',');
+                    // The first part is computed once per distinguished name and cached; a null
+                    // distinguished name throws here.
+                    // Only a comma after an even number of backslashes separates parts; an escaped
+                    // comma such as "CN=Smith\, John" stays in the name.
+                    string[] parts = Regex.Split(this.m_DistinguishedName, @"(?<=(?<!\\)(?:\\\\)*),");
                     if (parts.Length != 0)
                     {
-                        // Splitting on every comma also splits at an escaped comma inside a name,
-                        // so the first part can come out shorter.
                         this.m_DistinguishedNameFirstPart = parts[0];
                     }
                 }

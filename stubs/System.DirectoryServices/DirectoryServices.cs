@@ -115,9 +115,9 @@ namespace System.DirectoryServices
     }
 
     /// <summary>
-    /// Results of a search in directory order
+    /// Results of a search in directory order; they hold nothing to release
     /// </summary>
-    public class SearchResultCollection : IEnumerable
+    public class SearchResultCollection : IEnumerable, IDisposable
     {
         internal SearchResultCollection(IEnumerable<SearchResult> pResults)
         {
@@ -129,6 +129,10 @@ namespace System.DirectoryServices
         public IEnumerator GetEnumerator()
         {
             return this.Results.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -1,6 +1,9 @@
 namespace ExchangeEnumerator.Tests
 {
+    using System;
+    using System.DirectoryServices.ActiveDirectory;
     using System.Linq;
+    using System.Reflection;
 
     using ExchangeEnumeratorProgram;
     using Xunit;
@@ -35,8 +38,13 @@ namespace ExchangeEnumerator.Tests
         }
 
         [Fact]
-        public void ATrustedForestTheDirectoryDoesNotHoldIsSkipped()
+        public void ATrustedForestTheDirectoryDoesNotHoldIsSkippedAndAFailedLookupIsTriedAgain()
         {
+            typeof(AdLib).GetField("m_Domains", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Environment.SetEnvironmentVariable("DIRECTORY_LDIF", null);
+            Assert.Throws<ActiveDirectoryObjectNotFoundException>(() => AdLib.GetDomains());
+            TestDirectory.Use();
+
             // ADLib skips it too: its mailboxes above reach past it into northwind.com.
             Assert.Equal(new[] { "contoso.com", "northwind.com" }, AdLib.GetDomains());
         }

@@ -80,6 +80,7 @@ namespace ExchangeEnumerator.Tests
         {
             Assert.Equal("corp.example.com", ObjectClass.DistinguishedNameToDomain("DC=corp,DC=example,DC=com"));
             Assert.Equal("OU=Sales", new ObjectClass("OU=Sales,DC=corp,DC=example", "Sales").DistinguishedNameFirstPart);
+            Assert.Equal(@"CN=Smith\, John", new ObjectClass(@"CN=Smith\, John,OU=Sales,DC=corp,DC=example", "Smith, John").DistinguishedNameFirstPart);
         }
     }
 }
