@@ -97,9 +97,9 @@ namespace Cysaren.Enumerators
 		/// <summary>
 		/// This builds an enumerator that only carries a bind failure, which is rethrown from Next.
 		/// </summary>
-		public MailBoxEnumerator(Microsoft.Exchange.WebServices.Data.ServiceResponseException p_Exception, string pAddress) {
+		public MailBoxEnumerator(Microsoft.Exchange.WebServices.Data.ServiceResponseException pException, string pAddress) {
 			m_Address = pAddress;
-			m_LastException = p_Exception;
+			m_LastException = pException;
 		}
 
 		#endregion
@@ -240,7 +240,7 @@ namespace Cysaren.Enumerators
 			long lSize = GetPlainSize();
 			long lAllocated = lSize;
 			
-			pSizeData.SetSize(lAllocated);
+			pSizeData.SetSize(lSize);
 			if (GetSize() % pClusterSize != 0) {
 				lAllocated += pClusterSize - GetSize() % pClusterSize;
 			}
@@ -394,8 +394,7 @@ namespace Cysaren.Enumerators
 				return Constants.cInvalidFileTime;
 			}
 			
-			var lTimeStamp = GetCurrentItem().LastModifiedTime.ToFileTime();
-			return lTimeStamp;
+			return GetCurrentItem().LastModifiedTime.ToFileTime();
 		}
 
 		public long CreationTime() {
@@ -403,8 +402,7 @@ namespace Cysaren.Enumerators
 				return Constants.cInvalidFileTime;
 			}
 
-			var lTimeStamp = GetCurrentItem().CreatedTime.ToFileTime();
-			return lTimeStamp;
+			return GetCurrentItem().CreatedTime.ToFileTime();
 		}
 
 		public IDotNetEnumerator GetEnumerator() {

@@ -12,9 +12,6 @@ using Microsoft.Exchange.WebServices.Data;
 using I = Independentsoft.Exchange;
 
 using Cysaren.Enumerators;
-using Convert = System.Convert;
-using Enum = System.Enum;
-using Attributes = System.IO.FileAttributes;
 using HierarchicalEnumeratorFlags = ExchangeEnumeratorProgram.HierarchicalEnumeratorFlags;
 using ObjectClass = ExchangeEnumeratorProgram.ObjectClass;
 using TElementType = ExchangeEnumeratorProgram.TElementType;
@@ -57,9 +54,7 @@ namespace Cysaren.Enumerators.Exchange
             }
             else
             {
-                var mailbox = new I.Mailbox(m_Address);
-                var folderid = new I.StandardFolderId(pFolderToEnumerate, mailbox);
-                m_ParentFolderId = folderid;
+                m_ParentFolderId = new I.StandardFolderId(pFolderToEnumerate, new I.Mailbox(m_Address));
             }
 
             // Root and archive root only load the folder list and return early, so m_ItemResult
@@ -142,11 +137,9 @@ namespace Cysaren.Enumerators.Exchange
                 // The archive folder id is built here directly rather than taken from
                 // m_ParentFolderId. Unreachable or absent archives are logged or ignored, and
                 // leave m_FolderResult null so Next returns false.
-                var mb = new I.Mailbox(m_Address);
                 try
                 {
-                    var fid = new I.StandardFolderId(I.StandardFolder.ArchiveMsgFolderRoot, mb);
-                    m_FolderResult = m_Service.FindFolder(fid, Constants.FolderPropertyPaths);
+                    m_FolderResult = m_Service.FindFolder(new I.StandardFolderId(I.StandardFolder.ArchiveMsgFolderRoot, new I.Mailbox(m_Address)), Constants.FolderPropertyPaths);
                     return;
                 }
                 catch (I.ServiceRequestException e)
@@ -185,12 +178,12 @@ namespace Cysaren.Enumerators.Exchange
             try
             {
                 I.IndexedPageView viewFolder = new I.IndexedPageView(0, I.IndexBasePoint.Beginning, PagingHelper.NumberOfFolders);
-                var s = Stopwatch.StartNew();
+                var stopwatch = Stopwatch.StartNew();
                 m_FolderResult = m_Service.FindFolder(m_ParentFolderId, Constants.FolderPropertyPaths, viewFolder);
-                s.Stop();
+                stopwatch.Stop();
                 // The first page is timed as well, so the batch size adapts before any further
                 // paging. For example, 2500 ms becomes 2 seconds.
-                PagingHelper.SettlePagingOfFolders(Convert.ToInt32(s.ElapsedMilliseconds / 1000), m_FolderResult.Folders.Count);
+                PagingHelper.SettlePagingOfFolders(Convert.ToInt32(stopwatch.ElapsedMilliseconds / 1000), m_FolderResult.Folders.Count);
             }
             catch (I.ServiceRequestException e)
             {
@@ -216,10 +209,10 @@ namespace Cysaren.Enumerators.Exchange
             try
             {
                 I.IndexedPageView viewItem = new I.IndexedPageView(0, I.IndexBasePoint.Beginning, PagingHelper.NumberOfItems);
-                var s = Stopwatch.StartNew();
+                var stopwatch = Stopwatch.StartNew();
                 m_ItemResult = m_Service.FindItem(m_ParentFolderId, Constants.ItemPropertyPaths, viewItem);
-                s.Stop();
-                PagingHelper.SettlePagingOfItems(Convert.ToInt32(s.ElapsedMilliseconds / 1000), m_ItemResult.Items.Count);
+                stopwatch.Stop();
+                PagingHelper.SettlePagingOfItems(Convert.ToInt32(stopwatch.ElapsedMilliseconds / 1000), m_ItemResult.Items.Count);
             }
             catch (I.ServiceRequestException e)
             {
@@ -260,8 +253,7 @@ namespace Cysaren.Enumerators.Exchange
             {
                 return false;
             }
-            // Never assigned in the shown code apart from Reset, so this throw only fires if some
-            // other code sets it.
+            // Nothing in this class sets it; Reset only clears it.
             if (m_LastException != null)
             {
                 throw m_LastException;
@@ -283,13 +275,13 @@ namespace Cysaren.Enumerators.Exchange
                         m_FolderResult.IndexedPagingOffset, I.IndexBasePoint.Beginning, PagingHelper.NumberOfFolders);
                     try
                     {
-                        var s = Stopwatch.StartNew();
+                        var stopwatch = Stopwatch.StartNew();
                         m_FolderResult = m_Service.FindFolder(m_ParentFolderId, Constants.FolderPropertyPaths, view);
-                        s.Stop();
+                        stopwatch.Stop();
                         // Elapsed time is passed in whole seconds, so any request under one second
                         // reports 0. PagingHelper uses it together with the returned count to size
                         // the next folder page.
-                        PagingHelper.SettlePagingOfFolders(Convert.ToInt32(s.ElapsedMilliseconds / 1000), m_FolderResult.Folders.Count);
+                        PagingHelper.SettlePagingOfFolders(Convert.ToInt32(stopwatch.ElapsedMilliseconds / 1000), m_FolderResult.Folders.Count);
                     }
                     catch (I.ServiceRequestException e)
                     {
@@ -347,11 +339,11 @@ namespace Cysaren.Enumerators.Exchange
                                                                PagingHelper.NumberOfItems);
                 try
                 {
-                    var s = Stopwatch.StartNew();
+                    var stopwatch = Stopwatch.StartNew();
                     m_ItemResult = m_Service.FindItem(m_ParentFolderId, Constants.ItemPropertyPaths,
                                                       view);
-                    s.Stop();
-                    PagingHelper.SettlePagingOfItems(Convert.ToInt32(s.ElapsedMilliseconds / 1000), m_ItemResult.Items.Count);
+                    stopwatch.Stop();
+                    PagingHelper.SettlePagingOfItems(Convert.ToInt32(stopwatch.ElapsedMilliseconds / 1000), m_ItemResult.Items.Count);
                 }
                 catch (I.ServiceRequestException e)
                 {
@@ -390,7 +382,7 @@ namespace Cysaren.Enumerators.Exchange
                     m_ItemResult = null;
                 }
                 m_ItemIndex = 0;
-                return m_ItemResult != null ? m_ItemIndex < m_ItemResult.Items.Count : false;
+                return m_ItemResult != null && m_ItemIndex < m_ItemResult.Items.Count;
             }
             return false;
         }
@@ -411,14 +403,14 @@ namespace Cysaren.Enumerators.Exchange
         public void CalculateObjectSize(ISizeData pSizeData, int pClusterSize)
         {
             long plainSize = this.GetPlainSize();
-            long num = plainSize;
-            pSizeData.SetSize(num);
+            long allocated = plainSize;
+            pSizeData.SetSize(plainSize);
             // A cluster size of zero would throw DivideByZeroException from the modulo.
-            if (this.GetSize() % (long)pClusterSize != 0L)
+            if (this.GetSize() % pClusterSize != 0)
             {
-                num += (long)pClusterSize - this.GetSize() % (long)pClusterSize;
+                allocated += pClusterSize - this.GetSize() % pClusterSize;
             }
-            pSizeData.SetAllocated(num);
+            pSizeData.SetAllocated(allocated);
             pSizeData.SetFiles(1);
             if (m_FolderResult == null)
             {
@@ -432,12 +424,12 @@ namespace Cysaren.Enumerators.Exchange
             }
             pSizeData.SetCompression(CompressionState.ComprNo);
             pSizeData.SetNumberOfHardLinks(1);
-            if (num > plainSize)
+            if (allocated > plainSize)
             {
-                pSizeData.SetWasted(num - plainSize);
+                pSizeData.SetWasted(allocated - plainSize);
                 return;
             }
-            pSizeData.SetWasted(0L);
+            pSizeData.SetWasted(0);
         }
 
         /// <summary>
@@ -477,9 +469,9 @@ namespace Cysaren.Enumerators.Exchange
             return string.IsNullOrEmpty(owner) ? Cysaren.Enumerators.Constants.cNotAvailable : owner;
         }
 
-        public Attributes GetAttributes()
+        public FileAttributes GetAttributes()
         {
-            return IsFolder() ? Attributes.Directory : default(Attributes);
+            return IsFolder() ? FileAttributes.Directory : default(FileAttributes);
         }
 
         /// <summary>
@@ -574,7 +566,7 @@ namespace Cysaren.Enumerators.Exchange
 
         public bool IsReadOnly()
         {
-            return GetAttributes().HasFlag(Attributes.ReadOnly);
+            return GetAttributes().HasFlag(FileAttributes.ReadOnly);
         }
 
         /// <summary>
@@ -640,19 +632,19 @@ namespace Cysaren.Enumerators.Exchange
         [SuppressMessage("Microsoft.Design", "CA1024:UsePropertiesWhereAppropriate", Justification = "The SoS expected a method.")]
         public long GetAlternateDataStreams()
         {
-            long s = 0;
+            long size = 0;
             if (m_FinishedFolders)
             {
                 if (m_ItemResult.Items[m_ItemIndex].HasAttachments)
                 {
                     foreach (var attachmentInfo in m_Service.GetMessage(m_ItemResult.Items[m_ItemIndex].ItemId, new List<I.PropertyPath>() { I.ItemPropertyPath.Attachments }).Attachments)
                     {
-                        s += attachmentInfo.Size;
+                        size += attachmentInfo.Size;
                     }
 
                 }
             }
-            return s;
+            return size;
         }
 
         [SuppressMessage("Microsoft.Performance", "CA1822:MarkMembersAsStatic", Justification = "Currently not in use, but will be used in the future.")]
