@@ -30,36 +30,36 @@ namespace ExchangeEnumeratorProgram {
         public static Collection<string> GetMailboxes(string pDomain, string pUsername = null, string pPassword = null) {
             Collection<string> ret = new Collection<string>();
 
-            DirectoryEntry r;
+            DirectoryEntry _Root;
             // Both username and password must be set to bind with explicit credentials. If only
             // one is supplied, the bind uses the current security context.
             if(pUsername != null && pPassword != null) {
                 Helper.Log("Trying to access directory: " + pDomain + ", " + pUsername);
-                r = new DirectoryEntry("LDAP://" + pDomain, pUsername, pPassword);
+                _Root = new DirectoryEntry("LDAP://" + pDomain, pUsername, pPassword);
             } else {
                 Helper.Log("Trying to access directory: " + pDomain + " without credentials.");
-                r = new DirectoryEntry("LDAP://" + pDomain);
+                _Root = new DirectoryEntry("LDAP://" + pDomain);
             }
 
             // homeMDB=* limits results to users with a mailbox database. Health and system
             // mailboxes are excluded by common name here, and by address pattern later.
-            DirectorySearcher s = new DirectorySearcher("(&(objectClass=user)(homeMDB=*)(!(cn=HealthMailbox*))(!(cn=SystemMailbox*)))");
-            s.SearchRoot = r;
+            DirectorySearcher _Searcher = new DirectorySearcher("(&(objectClass=user)(homeMDB=*)(!(cn=HealthMailbox*))(!(cn=SystemMailbox*)))");
+            _Searcher.SearchRoot = _Root;
             // A nonzero page size makes the searcher page through results. Without it, the search
             // stops at the server's size limit.
-            s.PageSize = 10000;
-            s.SearchScope = SearchScope.Subtree;
+            _Searcher.PageSize = 10000;
+            _Searcher.SearchScope = SearchScope.Subtree;
 
             SearchResultCollection results;
             // If the credentialed bind fails with a directory error, the search is repeated once
             // as the current process identity. A second failure propagates to the caller.
             try {
-                results = s.FindAll();
+                results = _Searcher.FindAll();
             } catch(DirectoryServicesCOMException e) {
                 Helper.Log(e.ToString());
                 Helper.Log("Try without credentials.");
-                s.SearchRoot = new DirectoryEntry("LDAP://" + pDomain);
-                results = s.FindAll();
+                _Searcher.SearchRoot = new DirectoryEntry("LDAP://" + pDomain);
+                results = _Searcher.FindAll();
             }
             using(results)
             foreach(SearchResult result in results) {
@@ -163,28 +163,28 @@ namespace ExchangeEnumeratorProgram {
         public static string GetOwnerByMailbox(string pAddress, string pUsername = null, string pPassword = null) {
             string ret = string.Empty;
             foreach(string _Domain in GetDomains(pUsername, pPassword)) {
-                DirectoryEntry r;
+                DirectoryEntry _Root;
                 if(pUsername != null && pPassword != null) {
-                    r = new DirectoryEntry("LDAP://" + _Domain, pUsername, pPassword);
+                    _Root = new DirectoryEntry("LDAP://" + _Domain, pUsername, pPassword);
                 } else {
-                    r = new DirectoryEntry("LDAP://" + _Domain);
+                    _Root = new DirectoryEntry("LDAP://" + _Domain);
                 }
                 // The address is escaped so characters such as * or ( cannot change the filter's
                 // meaning.
-                DirectorySearcher s = new DirectorySearcher("(&(mail=" + EscapeLdapFilterValue(pAddress) + "))");
-                s.SearchRoot = r;
-                s.SearchScope = SearchScope.Subtree;
+                DirectorySearcher _Searcher = new DirectorySearcher("(&(mail=" + EscapeLdapFilterValue(pAddress) + "))");
+                _Searcher.SearchRoot = _Root;
+                _Searcher.SearchScope = SearchScope.Subtree;
 
                 SearchResult result;
                 // This uses the same fallback as GetMailboxes: one retry without credentials after
                 // a directory error.
                 try {
-                    result = s.FindOne();
+                    result = _Searcher.FindOne();
                 } catch(DirectoryServicesCOMException e) {
                     Helper.Log(e.ToString());
                     Helper.Log("Try without credentials.");
-                    s.SearchRoot = new DirectoryEntry("LDAP://" + _Domain);
-                    result = s.FindOne();
+                    _Searcher.SearchRoot = new DirectoryEntry("LDAP://" + _Domain);
+                    result = _Searcher.FindOne();
                 }
 
                 if(result != null) {

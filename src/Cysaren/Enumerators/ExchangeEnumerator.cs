@@ -134,8 +134,8 @@ namespace Cysaren.Enumerators {
             m_Service.RequestServerVersion = Independentsoft.Exchange.RequestServerVersion.Exchange2007;
 
             try{
-                Independentsoft.Exchange.FindFolderResponse _RootFolder = m_Service.FindFolder(Independentsoft.Exchange.StandardFolder.MsgFolderRoot);
-                m_Service.RequestServerVersion = DetectRequestServerVersion(_RootFolder.ServerVersionInfo);
+                Independentsoft.Exchange.FindFolderResponse _RootFolderResponse = m_Service.FindFolder(Independentsoft.Exchange.StandardFolder.MsgFolderRoot);
+                m_Service.RequestServerVersion = DetectRequestServerVersion(_RootFolderResponse.ServerVersionInfo);
                 Helper.Log("Detected 'Request Server Version': " + m_Service.RequestServerVersion);
             } catch(Independentsoft.Exchange.ServiceRequestException ex) {
                 Helper.Log("Response Code: " + ex.ResponseCode + ", Message: " + ex.Message);
@@ -364,11 +364,11 @@ namespace Cysaren.Enumerators {
         /// </summary>
         public IHierarchicalEnumerator GetChildHierarchicalEnumerator() {
             if(!m_FinishedMailboxes) {
-                Independentsoft.Exchange.Mailbox _Inbox = new Independentsoft.Exchange.Mailbox(m_Addresses[m_AddressIndex]);
-                Independentsoft.Exchange.StandardFolderId _InboxRootFolder = new Independentsoft.Exchange.StandardFolderId(Independentsoft.Exchange.StandardFolder.MsgFolderRoot, _Inbox);
+                Independentsoft.Exchange.Mailbox _Mailbox = new Independentsoft.Exchange.Mailbox(m_Addresses[m_AddressIndex]);
+                Independentsoft.Exchange.StandardFolderId _RootFolderId = new Independentsoft.Exchange.StandardFolderId(Independentsoft.Exchange.StandardFolder.MsgFolderRoot, _Mailbox);
                 try {
                     //try with current CURRENT credentials
-                    Independentsoft.Exchange.Folder _Folder = m_Service.GetFolder(_InboxRootFolder);
+                    Independentsoft.Exchange.Folder _Folder = m_Service.GetFolder(_RootFolderId);
                     return new MailBoxEnumerator(_Folder, m_Service, this.GetFullPath(), this.GetOwner(), this.GetDisplayName());
                 } catch(Independentsoft.Exchange.ServiceRequestException e) {
                     switch(e.ResponseCode) {
@@ -385,7 +385,7 @@ namespace Cysaren.Enumerators {
                 //try with ExchangeImpersonation if Administrator
                 m_Service.ExchangeImpersonation = new Independentsoft.Exchange.Identity(m_Addresses[m_AddressIndex]);
                 try {
-                    Independentsoft.Exchange.Folder _Folder = m_Service.GetFolder(_InboxRootFolder);
+                    Independentsoft.Exchange.Folder _Folder = m_Service.GetFolder(_RootFolderId);
                     return new MailBoxEnumerator(_Folder, m_Service, this.GetFullPath(), this.GetOwner(), this.GetDisplayName());
                 } catch(Independentsoft.Exchange.ServiceRequestException e) {
                     switch(e.ResponseCode) {
